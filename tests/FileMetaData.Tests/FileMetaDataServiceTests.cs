@@ -64,10 +64,8 @@ namespace FileMetaData.Tests
         [Fact]
         public void GetFileMetaData_ReadsLicenceAndTakesTheProductVersionOfTheHighestSchemaFrom103()
         {
-            Insert("INSERT INTO DbVersionInfo VALUES (@p0, @p1, @p2, @p3)", 1, 103, 2, "2024.2");
+            InsertCompany(103, 2, "2024.2", "SN-12345");
             Insert("INSERT INTO DbVersionInfo VALUES (@p0, @p1, @p2, @p3)", 2, 103, 1, "2024.1");
-            Insert("INSERT INTO CompanyInfo VALUES (@p0)", "Demo Trading Ltd");
-            Insert("INSERT INTO Licence VALUES (@p0, @p1, @p2, @p3, @p4, @p5)", 2023, 1, 2, 7, "SN-12345", true);
 
             var metadata = _service.GetFileMetaData(_path);
 
