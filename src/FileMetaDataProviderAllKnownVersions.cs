@@ -84,7 +84,7 @@ namespace VALNEVIK.Huxley.Library.FileMetaData
                 // Highest schema version first, so TOP (1) gives the product version of the latest
                 // schema upgrade.
                 command.CommandText = "SELECT TOP (1) ProductVersion FROM DbVersionInfo ORDER BY SchemaMajorVersion DESC, SchemaMinorVersion DESC";
-                var cmdReader = command.ExecuteReader();
+                using var cmdReader = command.ExecuteReader();
                 cmdReader.Read();
 
                 //If there are no records then return    
@@ -111,7 +111,7 @@ namespace VALNEVIK.Huxley.Library.FileMetaData
         /// </summary>
         public Dictionary<string, string> GetUsersLoggedOn()
         {
-            var selectStatement = _connection.CreateCommand();
+            using var selectStatement = _connection.CreateCommand();
             selectStatement.CommandText = "select u.UserName, ls.UserId, max(ls.LastAccessed) as LastAccessed from [User] AS u inner join [LoginSession] as ls on ls.UserId = u.RecordID group by u.UserName, ls.UserId";
             var usersLoggedOn = new Dictionary<string, string>();
             using (var reader = selectStatement.ExecuteReader())

@@ -35,18 +35,20 @@ namespace VALNEVIK.Huxley.Library.FileMetaData
             var isReadOnly = File.GetAttributes(companyFilePath).HasFlag(FileAttributes.ReadOnly);
             var connectionMode = isReadOnly ? IncludeTempAndReadOnly : Standard;
 
+            SqlCeConnection connection = null;
             try
             {
                 Logger.Debug("Opening a Connection to file '{0}', in ConnectionStringMode.{1} mode", companyFilePath, connectionMode);
 
                 // The mode must match connectionMode above, which is only the logged label.
-                var connection = new SqlCeConnection(GetSqlConnectionString(companyFilePath, isReadOnly ? ConnectionStringMode.IncludeTempAndReadOnly : ConnectionStringMode.Standard));
+                connection = new SqlCeConnection(GetSqlConnectionString(companyFilePath, isReadOnly ? ConnectionStringMode.IncludeTempAndReadOnly : ConnectionStringMode.Standard));
                 connection.Open();
 
                 return connection;
             }
             catch (System.Exception ex)
             {
+                connection?.Dispose();
                 Logger.InformationException(string.Format("Exception when trying to access the file '{0}' in ConnectionStringMode.{1} mode", companyFilePath, connectionMode), ex);
 
                 throw new ConnectionFailedException(string.Format("Error when accessing the file \"{0}\"", companyFilePath), ex);
@@ -59,7 +61,7 @@ namespace VALNEVIK.Huxley.Library.FileMetaData
         /// </summary>
         public System.Version GetCompanyFileDbSchemaVersion(IDbConnection connection)
         {
-            var command = connection.CreateCommand();
+            using var command = connection.CreateCommand();
             command.CommandText = "Select SchemaMajorVersion,SchemaMinorVersion from DbVersionInfo order by RecordID desc";
             using (var dbReader = command.ExecuteReader())
             {
