@@ -17,9 +17,6 @@ namespace VALNEVIK.Huxley.Library.FileMetaData
             IncludeTempAndReadOnly
         }
 
-        private const string Standard = "Standard";
-        private const string IncludeTempAndReadOnly = "IncludeTempAndReadOnly";
-
         private static readonly ILogger Logger = LogManager.GetCurrentClassLogger();
 
         public IDbConnection GetOpenDbConnection(string companyFilePath)
@@ -33,15 +30,14 @@ namespace VALNEVIK.Huxley.Library.FileMetaData
             // Read-only files are opened in read-only mode with temp files redirected, since the
             // engine cannot write beside them.
             var isReadOnly = File.GetAttributes(companyFilePath).HasFlag(FileAttributes.ReadOnly);
-            var connectionMode = isReadOnly ? IncludeTempAndReadOnly : Standard;
+            var connectionMode = isReadOnly ? ConnectionStringMode.IncludeTempAndReadOnly : ConnectionStringMode.Standard;
 
             SqlCeConnection connection = null;
             try
             {
                 Logger.Debug("Opening a Connection to file '{0}', in ConnectionStringMode.{1} mode", companyFilePath, connectionMode);
 
-                // The mode must match connectionMode above, which is only the logged label.
-                connection = new SqlCeConnection(GetSqlConnectionString(companyFilePath, isReadOnly ? ConnectionStringMode.IncludeTempAndReadOnly : ConnectionStringMode.Standard));
+                connection = new SqlCeConnection(GetSqlConnectionString(companyFilePath, connectionMode));
                 connection.Open();
 
                 return connection;
