@@ -93,12 +93,12 @@ namespace VALNEVIK.Huxley.Library.FileMetaData
                     return fileData;
                 }
 
-                Version probeVersion;
+                Version productVersion;
                 // An unparsable ProductVersion leaves the Licence-derived version in place rather
                 // than failing.
-                if (Version.TryParse(cmdReader.GetString(0), out probeVersion))
+                if (Version.TryParse(cmdReader.GetString(0), out productVersion))
                 {
-                    fileData.LicenceVersion = probeVersion;
+                    fileData.LicenceVersion = productVersion;
                 }
             }
 
